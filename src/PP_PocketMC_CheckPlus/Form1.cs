@@ -13,7 +13,7 @@ namespace PPCMCheck
 	/// </summary>
 	public class Form1 : System.Windows.Forms.Form
 	{
-		private const string m_endSequence=@".\r" + "\n";
+		private const string m_endSequence=".\r" + "\n";
 		public int m_curracctnum=0;
 		public string m_server="";
 		public string m_username="";
@@ -202,10 +202,12 @@ namespace PPCMCheck
 			this.MToolBar.Buttons.Add(this.AcctUpButton);
 			this.MToolBar.Buttons.Add(this.AcctDownButton);
 			this.MToolBar.ButtonClick += new ToolBarButtonClickEventHandler(this.MToolBar_ButtonClick);
+			this.MToolBar.Dock = DockStyle.Bottom;
 			// 
 			// Form1
 			// 
 			this.BackColor = Color.DarkBlue;
+			this.ClientSize = new System.Drawing.Size(240, 296);
 			this.Controls.Add(this.MsgSubjectListBox);
 			this.Controls.Add(this.panel4);
 			this.Controls.Add(this.panel3);
@@ -464,7 +466,7 @@ namespace PPCMCheck
 		{
 			if(e.Button==this.ListEMButton && JobInProgress==false)
 			{
-				if(m_server.Length > 0  && m_username.Length > 0 && m_password.Length > 0)
+				if(m_server!=null && m_server.Length > 0  && m_username!=null && m_username.Length > 0 && m_password!=null && m_password.Length > 0)
 				{
 				  m_queryEMailsInProgress=true;
 				  JobInProgress=true;
