@@ -108,7 +108,7 @@ namespace PPCMCheck.Tests
 		public void DeleteRemovesTheCheckedMessagesOnlyAfterLogin()
 		{
 			m_form.m_mailQ.DeleteMsgs(Server, "alice", "wrong", new ArrayList { 1 });
-			Assert.Equal(3, Directory.GetFiles(Path.Combine(m_pop3.m_dir, "Maildir"), "*", SearchOption.AllDirectories).Length);
+			Assert.Equal(3, Directory.GetFiles(Path.Combine(m_pop3.m_dir, "Maildir"), "*.ppcmcheck*", SearchOption.AllDirectories).Length);
 
 			m_form.m_mailQ.DeleteMsgs(Server, "alice", "secret", new ArrayList { 1, 3 });
 			Assert.Equal(new[] { "Carol <carol@example.com>" }, Senders());
