@@ -18,7 +18,6 @@ namespace PPCMCheck.Tests
 		public Pop3Server()
 		{
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(m_dir, "registry"));
-			Seed();
 		}
 
 		// lays the seeded messages anew, and starts Dovecot the first time
@@ -107,12 +106,13 @@ namespace PPCMCheck.Tests
 		[Fact]
 		public void DeleteRemovesTheCheckedMessagesOnlyAfterLogin()
 		{
+			Func<int> held = () => Directory.GetFiles(Path.Combine(m_pop3.m_dir, "Maildir"), "*.ppcmcheck*", SearchOption.AllDirectories).Length;
 			m_form.m_mailQ.DeleteMsgs(Server, "alice", "wrong", new ArrayList { 1 });
-			Assert.Equal(3, Directory.GetFiles(Path.Combine(m_pop3.m_dir, "Maildir"), "*.ppcmcheck*", SearchOption.AllDirectories).Length);
+			Assert.Equal(3, held());
 
 			m_form.m_mailQ.DeleteMsgs(Server, "alice", "secret", new ArrayList { 1, 3 });
 			Assert.Equal(new[] { "Carol <carol@example.com>" }, Senders());
-			Assert.Single(Directory.GetFiles(Path.Combine(m_pop3.m_dir, "Maildir"), "*.ppcmcheck*", SearchOption.AllDirectories));
+			Assert.Equal(1, held());
 		}
 
 		[Fact]
