@@ -102,6 +102,7 @@ namespace PPCMCheck
 			string theData = "";
 			// find the position of matching data
 			int pos = src.IndexOf( constData );
+			if ( pos < 0 ) return theData; // no such header
 			// add the constant length to the position to get the 'start of read' position (after the matching string)
 			pos += constData.Length;
 			// read the matching data line and table it
@@ -134,7 +135,7 @@ namespace PPCMCheck
 			// test that the publish was A-OK
 			if (sendOk == true ) // okay
 			{
-				retStr = ReceiveMsg( sr );
+				retStr = ReceiveMsg( sr, comm.StartsWith( topcomm ) );
 				if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) )
 				{
 					return retStr; // return verbatim if this is a header message
@@ -151,14 +152,15 @@ namespace PPCMCheck
 			return retStr;
 		}	// end SendMsg
 
-		private string ReceiveMsg( StreamReader sr )
+		private string ReceiveMsg( StreamReader sr, bool multiLine )
 		{
 			// this is the generic receipt function
+			//   multiLine - an +OK reply runs on to its end of message line "."
 			string retStr = "";
 			string recStr = "";
 			try
 			{
-				// this loop gets the header and following text (multi-line), w/o the end of message marker (error only)
+				// this loop gets the header and following text (multi-line), up to the end of message marker
 				do
 				{
 		 			recStr = sr.ReadLine();
@@ -166,7 +168,7 @@ namespace PPCMCheck
 					{
 						retStr = retStr + recStr + termn;
 					}
-				} while ( sr.Peek() != -1 );
+				} while ( sr.Peek() != -1 || ( multiLine && recStr != null && recStr != "." && retStr.StartsWith( "+OK" ) ) );
 			}
 			catch
 			{
@@ -200,7 +202,7 @@ namespace PPCMCheck
 				if ( ns.CanRead ) // reading stream... send
 				{
 					// recieve server info line
-					retStr = ReceiveMsg( sr );
+					retStr = ReceiveMsg( sr, false );
 		    		// LOGIN steps check for both +OK responses
 					if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) // +OK!
 					{
@@ -297,7 +299,7 @@ namespace PPCMCheck
 				if ( ns.CanRead ) // reading stream... send
 				{
 					// recieve server info line
-					retStr = ReceiveMsg( sr );
+					retStr = ReceiveMsg( sr, false );
 		    		// LOGIN steps check for both +OK responses
 					if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) // +OK!
 					{
@@ -338,7 +340,7 @@ namespace PPCMCheck
 						retStr = SendMsg( sw, sr, size );
 						if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) 
 						{
-							retStr = retStr.Substring( 6 ); // strips off the overhead (+OK, etc.)
+							retStr = retStr.Substring( ( "+OK " + num + " " ).Length ); // strips off the overhead (+OK, etc.)
 							retStr = retStr.Substring( 0, retStr.IndexOf( '\r' ) );	// reads up to the \r
 							m_htMsgSize.Add( msgctr, retStr ); // store size for this message
 							//
@@ -402,7 +404,7 @@ namespace PPCMCheck
 				if ( ns.CanRead ) // reading stream... send
 				{
 					// recieve server info line
-					retStr = ReceiveMsg( sr );
+					retStr = ReceiveMsg( sr, false );
 		    		// LOGIN steps check for both +OK responses
 					if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) // +OK!
 					{
@@ -492,7 +494,7 @@ namespace PPCMCheck
 				if ( ns.CanRead ) // reading stream... send
 				{
 					// recieve server info line
-					retStr = ReceiveMsg( sr );
+					retStr = ReceiveMsg( sr, false );
 		    		// LOGIN steps check for both +OK responses
 					if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) // +OK!
 					{

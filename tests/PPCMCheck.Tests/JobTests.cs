@@ -3,7 +3,11 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using PPCMCheck;
 using Xunit;
@@ -24,6 +28,12 @@ namespace PPCMCheck.Tests
 		public void Seed()
 		{
 			Run("sh", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dovecot", "start.sh") + " " + m_dir);
+		}
+
+		// adds a message as number n to the seeded ones
+		public void Add(int n, string text)
+		{
+			File.WriteAllText(Path.Combine(m_dir, "Maildir", "new", n + ".ppcmcheck"), text);
 		}
 
 		public void Dispose()
@@ -84,10 +94,21 @@ namespace PPCMCheck.Tests
 			m_form.Show();
 			m_form.m_mailQ.QueryEMails(Server, "alice", "secret");
 			m_form.MsgSubjectListBox.SelectedNode = m_form.MsgSubjectListBox.Nodes[1];
-			string[] panels = m_form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Label>()).Select(l => l.Text.Trim()).ToArray();
-			Assert.Contains("Report", panels);
-			Assert.Contains("Tue, 8 Dec 2026 16:40:00 +0000", panels);
-			Assert.Contains("135 bytes", panels);
+			Func<string[]> panels = () => m_form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Label>()).Select(l => l.Text).ToArray();
+			Assert.Contains("Report", panels().Select(t => t.Trim()));
+			Assert.Contains("Tue, 8 Dec 2026 16:40:00 +0000", panels().Select(t => t.Trim()));
+			Assert.Contains("135 bytes", panels());
+
+			// the tenth message, whose number has two digits
+			for (int n = 4; n <= 10; n++)
+			{
+				m_pop3.Add(n, "From: Ten <ten@example.com>\nDate: Fri, 11 Dec 2026 09:00:00 +0000\n\nTenth\n");
+			}
+			m_form.m_mailQ.QueryEMails(Server, "alice", "secret");
+			m_form.MsgSubjectListBox.SelectedNode = m_form.MsgSubjectListBox.Nodes[9];
+			Assert.Contains("77 bytes", panels());
+			// and has no subject
+			Assert.Contains("", panels());
 		}
 
 		[Fact]
@@ -100,6 +121,36 @@ namespace PPCMCheck.Tests
 			view.Show();
 			string expected = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dovecot", "mail", "2.eml")).Replace("\n", "\r\n");
 			Assert.Equal(expected, m_form.m_qmsg);
+			view.Close();
+
+			// a reply that arrives in two pieces, from a server on another loopback address
+			TcpListener listener = new TcpListener(IPAddress.Parse("127.0.0.2"), 110);
+			listener.Start();
+			Task server = Task.Run(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					NetworkStream ns = client.GetStream();
+					StreamReader sr = new StreamReader(ns);
+					Action<string> send = t => { byte[] b = Encoding.ASCII.GetBytes(t); ns.Write(b, 0, b.Length); };
+					send("+OK\r\n");
+					foreach (string reply in new[] { "+OK\r\n", "+OK\r\n", "+OK\r\nSubject: Two\r\n" })
+					{
+						sr.ReadLine();
+						send(reply);
+					}
+					Thread.Sleep(500);
+					send("\r\nPieces\r\n.\r\n");
+				}
+			});
+			m_form.m_server = "127.0.0.2";
+			m_form.m_qmsg = null;
+			view = new MsgViewForm();
+			view.m_poppa = m_form;
+			view.Show();
+			server.Wait();
+			listener.Stop();
+			Assert.Equal("Subject: Two\r\n\r\nPieces\r\n", m_form.m_qmsg);
 			view.Close();
 		}
 
