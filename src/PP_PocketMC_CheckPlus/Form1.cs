@@ -13,7 +13,7 @@ namespace PPCMCheck
 	/// </summary>
 	public class Form1 : System.Windows.Forms.Form
 	{
-		private const string m_endSequence=".\r" + "\n";
+		private const string m_endSequence=".\r\n";
 		public int m_curracctnum=0;
 		public string m_server="";
 		public string m_username="";
@@ -114,7 +114,7 @@ namespace PPCMCheck
 			// 
 			// StatusLabel
 			// 
-			this.StatusLabel.Font = new Font("Tahoma", ((System.Single)(8)), System.Drawing.FontStyle.Regular);
+			this.StatusLabel.Font = new Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.StatusLabel.ForeColor = SystemColors.HighlightText;
 			this.StatusLabel.Location = new System.Drawing.Point(6, 2);
 			this.StatusLabel.Size = new System.Drawing.Size(224, 16);
@@ -130,7 +130,7 @@ namespace PPCMCheck
 			// 
 			// SubjectLabel
 			// 
-			this.SubjectLabel.Font = new Font("Tahoma", ((System.Single)(8)), System.Drawing.FontStyle.Regular);
+			this.SubjectLabel.Font = new Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.SubjectLabel.ForeColor = SystemColors.HighlightText;
 			this.SubjectLabel.Location = new System.Drawing.Point(6, 2);
 			this.SubjectLabel.Size = new System.Drawing.Size(224, 16);
@@ -146,7 +146,7 @@ namespace PPCMCheck
 			// 
 			// DateTimeLabel
 			// 
-			this.DateTimeLabel.Font = new Font("Tahoma", ((System.Single)(8)), System.Drawing.FontStyle.Regular);
+			this.DateTimeLabel.Font = new Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.DateTimeLabel.ForeColor = SystemColors.HighlightText;
 			this.DateTimeLabel.Location = new System.Drawing.Point(6, 0);
 			this.DateTimeLabel.Size = new System.Drawing.Size(224, 16);
@@ -162,7 +162,7 @@ namespace PPCMCheck
 			// 
 			// SizeLabel
 			// 
-			this.SizeLabel.Font = new Font("Tahoma", ((System.Single)(8)), System.Drawing.FontStyle.Regular);
+			this.SizeLabel.Font = new Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.SizeLabel.ForeColor = SystemColors.HighlightText;
 			this.SizeLabel.Location = new System.Drawing.Point(6, 0);
 			this.SizeLabel.Size = new System.Drawing.Size(224, 16);
