@@ -108,7 +108,7 @@ namespace PPCMCheck
 			// read the matching data line and table it
 			ReadLine( pos, src, ref theData );
 			// strip out the quotes
-			theData = theData.Replace( "\"", "" ).ToString();
+			theData = theData.Replace( "\"", "" );
 			return theData;
 		}
 		
@@ -146,7 +146,7 @@ namespace PPCMCheck
 				}
 				else
 				{
-					return ( retStr.Substring( 3 ).ToString() ); // returns with the first three characters stripped off the front
+					return ( retStr.Substring( 3 ) ); // returns with the first three characters stripped off the front
 				}
 			}
 			return retStr;
@@ -348,8 +348,6 @@ namespace PPCMCheck
 							retStr = SendMsg( sw, sr, toppart );
 							if ( retStr.Substring( 0, 3 ).Equals( "+OK" ) ) 
 							{
-								toppart = "";
-								headr = "";
 								headr = "From:";
 								toppart = ParseData( headr, retStr );
 								// get header for this message ... lines 2-4? of each
