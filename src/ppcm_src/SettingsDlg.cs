@@ -23,7 +23,7 @@ namespace PPCMCheck
 		private System.Windows.Forms.Label label2;
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.CheckBox WordWrapCheckBox;
-		private System.Windows.Forms.Button SaveSetttingsButton;
+		private System.Windows.Forms.Button SaveSettingsButton;
 		private System.Windows.Forms.TextBox ServerTextBox;
 		private System.Windows.Forms.TextBox UsernameTextBox;
 		private System.Windows.Forms.TextBox PasswordTextBox;
@@ -57,7 +57,7 @@ namespace PPCMCheck
 			this.label2 = new System.Windows.Forms.Label();
 			this.label3 = new System.Windows.Forms.Label();
 			this.WordWrapCheckBox = new System.Windows.Forms.CheckBox();
-			this.SaveSetttingsButton = new System.Windows.Forms.Button();
+			this.SaveSettingsButton = new System.Windows.Forms.Button();
 			this.CancelButton = new System.Windows.Forms.Button();
 			this.toolBar1 = new System.Windows.Forms.ToolBar();
 			this.AcctUpDown = new System.Windows.Forms.NumericUpDown();
@@ -116,11 +116,11 @@ namespace PPCMCheck
 			this.WordWrapCheckBox.Size = new System.Drawing.Size(224, 20);
 			this.WordWrapCheckBox.Text = "Open email with word wrap on";
 			// 
-			// SaveSetttingsButton
+			// SaveSettingsButton
 			// 
-			this.SaveSetttingsButton.Location = new System.Drawing.Point(8, 194);
-			this.SaveSetttingsButton.Text = "Save";
-			this.SaveSetttingsButton.Click += new System.EventHandler(this.SaveSetttingsButton_Click);
+			this.SaveSettingsButton.Location = new System.Drawing.Point(8, 194);
+			this.SaveSettingsButton.Text = "Save";
+			this.SaveSettingsButton.Click += new System.EventHandler(this.SaveSettingsButton_Click);
 			// 
 			// CancelButton
 			// 
@@ -174,7 +174,7 @@ namespace PPCMCheck
 			this.Controls.Add(label4);
 			this.Controls.Add(AcctUpDown);
 			this.Controls.Add(CancelButton);
-			this.Controls.Add(SaveSetttingsButton);
+			this.Controls.Add(SaveSettingsButton);
 			this.Controls.Add(WordWrapCheckBox);
 			this.Controls.Add(label3);
 			this.Controls.Add(label2);
@@ -194,7 +194,7 @@ namespace PPCMCheck
 
 		// Event handlers
 
-		private void SaveSetttingsButton_Click(object sender, System.EventArgs e)
+		private void SaveSettingsButton_Click(object sender, System.EventArgs e)
 		{
 			M_SAVED = true;
 			m_server = ServerTextBox.Text;
